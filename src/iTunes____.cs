@@ -281,7 +281,6 @@ namespace ITLToSD
                     addLog(Path.GetFileName(ent.src)+" をコピーします");
                     // An existing destination file is overwritten.
                     File.Copy(ent.src,ent.dst,true);
-                    File.SetLastWriteTime(ent.dst,time);
                     if(ent.camouflage){
                         // A failed header patch is logged and the copy goes on. Any other
                         // exception stops the remaining files.
@@ -289,6 +288,8 @@ namespace ITLToSD
                             camoflage(ent.dst);
                         } catch {addLog("偽装に失敗したようです");}
                     }
+                    // The stamp comes after the patch, so a patched copy keeps it too.
+                    File.SetLastWriteTime(ent.dst,time);
                     index++;
                     // Each later file is stamped 10 seconds earlier than the one before, so the
                     // copy order fixes the timestamp order. With a start time T, the first file
