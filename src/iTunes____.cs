@@ -131,11 +131,10 @@ namespace ITLToSD
             public int BitRate     {get{return _Bit_Rate;}}
             public string FilePath  {
                 get{
-                    string str = HttpUtility.UrlDecode(_Location);
+                    string str = Uri.UnescapeDataString(_Location);
                     // Only locations starting with the localhost file prefix produce a path;
                     // anything else yields "".
                     if(str.IndexOf("file://localhost/") == 0){
-                        str = str.Remove(str.Length-1,1);
                         return str.Remove(0,"file://localhost/".Length);
                     } else {
                         return "";
@@ -234,20 +233,23 @@ namespace ITLToSD
         /// ファイルの転送を強制的に終了します
         /// </summary>
         public void stop(){
-            if(workThred == null) return;
+            Thread thread = workThred;
+            if(thread == null) return;
             // After the abort the reference is cleared, so isActive returns false and start can
             // run again.
-            workThred.Abort();
+            thread.Abort();
             workThred = null;
         }
         private void addLog(string text){
-            log = log + text + "\r\n";
+            lock(this){log = log + text + "\r\n";}
         }
         public string getLog(){
             // This returns only the text logged since the previous call and then empties the log.
-            string tmp = log;
-            log = "";
-            return tmp;
+            lock(this){
+                string tmp = log;
+                log = "";
+                return tmp;
+            }
         }
         public bool isActive(){
             if(workThred == null) return false;
@@ -257,6 +259,8 @@ namespace ITLToSD
         public int getForwardCount(){return copyList.Count;}
 
         public void clear(){
+            // Like EntryFile, the list is left alone while the copy thread runs.
+            if(workThred != null) return;
             copyList.Clear();
         }
         public void camoflage(string filename){
