@@ -3,7 +3,6 @@ using System.Collections;
 using System.Xml;
 using System.IO;
 using System.Threading;
-using System.Web;
 using System.Windows.Forms;
 
 namespace ITLToSD
@@ -81,8 +80,8 @@ namespace ITLToSD
                     // This assumes the value element directly follows its key element, as in the
                     // plist layout.
                     string type    = decNode.NextSibling.Name;
-                    string date    = decNode.NextSibling.InnerText;
-                    track.bindData(keyName,type,date);
+                    string value   = decNode.NextSibling.InnerText;
+                    track.bindData(keyName,type,value);
 
                 }
             }
@@ -94,7 +93,7 @@ namespace ITLToSD
             foreach(XmlNode l in listKinds){
                 // Every child node of the Playlists value becomes a Playlist, even one with no
                 // Name or items. Such a playlist keeps the empty defaults.
-                Playlist playlist = new ITLToSD.ITLiblary.Playlist();
+                Playlist playlist = new Playlist();
                 list.Add(playlist);
                 XmlNodeList decNodes = l.ChildNodes;
                 foreach(XmlNode decNode in decNodes){
@@ -150,7 +149,7 @@ namespace ITLToSD
             private string _Location="";
             private int _Bit_Rate=0;
 
-            internal void bindData(string keyName,string type,string date){
+            internal void bindData(string keyName,string type,string value){
                 // A plist key becomes a private field name by adding "_" and turning spaces into
                 // "_". "Track ID" maps to _Track_ID and "Bit Rate" to _Bit_Rate. Keys with no
                 // matching field, and value types other than integer or string, are ignored.
@@ -162,10 +161,10 @@ namespace ITLToSD
                     case "integer":
                         // int.Parse throws on non-numeric text, which aborts the whole ReadXMLFile
                         // call.
-                        field.SetValue(this,int.Parse(date));
+                        field.SetValue(this,int.Parse(value));
                         break;
                     case "string":
-                        field.SetValue(this,date);
+                        field.SetValue(this,value);
                         break;
                 }
             }
